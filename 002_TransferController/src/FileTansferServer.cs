@@ -1,0 +1,218 @@
+using System;
+using System.Diagnostics;
+using System.IO.Pipes;
+using System.Security.AccessControl;
+using System.Text;
+using System.Threading;
+
+namespace TransferController
+{
+    /// <summary>
+    /// Hosts the service end of the control pipe: creates the pipe, waits for the control
+    /// application, relays runner status to it and turns received commands into starting or
+    /// stopping the download runner.
+    /// </summary>
+    public class FileTansferServer : FileTransferThread
+    {
+        private readonly EventLog _eventLog;
+        private FileTransferRunner _transferRunner;
+        private NamedPipeServerStream _pipe;
+
+        private NamedPipeServerStream Pipe
+        {
+            // Guarded because the pipe is read from async read callbacks while the server thread
+            // replaces it on each reconnect.
+            get { lock(this) { return _pipe; } }
+            set { lock(this) { _pipe = value; } }
+        }
+
+        public FileTansferServer(EventLog eventLog)
+        {
+            _eventLog = eventLog;
+        }
+
+        protected override void Run()
+        {
+            // Starts downloading at service start; with no configuration no runner exists until a
+            // later Start command finds one.
+            ConstructTransferRunner();
+
+            while (ShouldRun)
+            {
+                try
+                {
+                    // Grants read/write to the local Users group so a control application running
+                    // as an ordinary user can reach the service's pipe.
+                    var rule = new PipeAccessRule("Users", PipeAccessRights.ReadWrite, AccessControlType.Allow);
+
+                    var pipeSecurity = new PipeSecurity();
+                    pipeSecurity.AddAccessRule(rule);
+
+                    // Message mode lets each reply arrive as one unit; a new pipe instance is
+                    // built on every pass because it is closed at the end of the loop.
+                    Pipe = new NamedPipeServerStream(PipeComUtil.PipeName, PipeDirection.InOut, 100, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 4028, 4028, pipeSecurity);
+
+                    Pipe.WaitForConnection();
+
+                    // A freshly connected client is first told the most recent status so it does
+                    // not wait for the next runner event.
+                    SendLastKnownStatus();
+                    Read();
+
+                    // Reported after connecting so the client learns why nothing is downloading.
+                    if (LoadConfigData() == null)
+                    {
+                        sendStatusViaPipe("Can't start service due to missing configuration", FileTransferRunner.StatusCode.MissingConfig, "");
+                    }
+
+                    // Polls until the client goes away; incoming commands are handled by the async
+                    // read chain meanwhile.
+                    while (ShouldRun && Pipe.IsConnected)
+                    {
+                        Thread.Sleep(100);
+                    }
+                }
+
+                catch
+                {
+                    Pipe.Disconnect();
+                    Thread.Sleep(100);
+                }
+
+                Pipe.Close();
+            }
+        }
+
+        private string _lastStatus;
+        private FileTransferRunner.StatusCode _lastCode;
+        private string _lastException;
+
+        private void SendLastKnownStatus()
+        {
+            // Nothing has been reported yet, so there is nothing to replay.
+            if (_lastStatus is null)
+            {
+                return;
+            }
+
+            // While the runner thread is alive the replayed code is forced to Start, so the client
+            // shows it as running whatever the last message was.
+            if (_transferRunner != null && _transferRunner.IsRunning)
+            {
+                _lastCode = FileTransferRunner.StatusCode.Start;
+            }
+
+            sendStatusViaPipe(_lastStatus, _lastCode, _lastException);
+        }
+
+        private void ProcessMessage(string message)
+        {
+            // Unparsable text leaves command at its default, NotSet, which falls through the
+            // switch and is ignored.
+            Enum.TryParse(message, true, out PipeComUtil.PipeCommand command);
+
+            switch (command)
+
+            {
+                case PipeComUtil.PipeCommand.Start:
+                    // Builds a new runner each time; if a runner is already active its thread
+                    // keeps running beside the new one.
+                    ConstructTransferRunner();
+                    break;
+                case PipeComUtil.PipeCommand.Stop:
+                    if (_transferRunner != null)
+                    {
+                        // Only signals; the runner stops after its current sleep slice and reports
+                        // End.
+                        _transferRunner.ShouldRun = false;
+                    }
+                    break;
+            }
+        }
+
+        private void ReadCallback(IAsyncResult ar)
+        {
+            Pipe.EndRead(ar);
+            // Trailing zeros are trimmed because the 4096-byte buffer is larger than most
+            // messages.
+            var txtResult = new UnicodeEncoding().GetString((byte[]) ar.AsyncState).Trim('\0');
+            ProcessMessage(txtResult);
+            // Re-arms the read so the next command is received; the chain ends when reading
+            // throws.
+            Read();
+        }
+
+        private void Read()
+        {
+            try
+            {
+                // A new read is only started at a message boundary, so a partly read message is
+                // not split across buffers.
+                if (Pipe.IsMessageComplete)
+                {
+                    var buffer = new byte[4096];
+                    Pipe.BeginRead(buffer, 0, buffer.Length, ReadCallback, buffer);
+                }
+            }
+            catch (InvalidOperationException)
+            {
+            }
+        }
+
+        private void ConstructTransferRunner()
+        {
+            var config = LoadConfigData();
+
+            if (config != null)
+            {
+                _transferRunner = new FileTransferRunner(config);
+                _transferRunner.OnStatusToReport += FileTransferConOnStatusToReport;
+                _transferRunner.ShouldRun = true;
+            }
+        }
+
+        private static TransferConfigData LoadConfigData()
+        {
+            var config = TransferConfigData.LoadConfig();
+            return config;
+        }
+
+        private void FileTransferConOnStatusToReport(string status, FileTransferRunner.StatusCode code, Exception exception = null)
+        {
+
+            string exceptionMessage = "";
+
+            if (exception != null)
+            {
+                exceptionMessage = exception.Message;
+            }
+            sendStatusViaPipe(status, code, exceptionMessage);
+        }
+
+        private void sendStatusViaPipe(string status, FileTransferRunner.StatusCode code, string exception)
+        {
+            // Kept so SendLastKnownStatus can replay it to a client that connects later.
+            _lastStatus = status;
+            _lastCode = code;
+            _lastException = exception;
+
+            _eventLog.WriteEntry(status, EventLogEntryType.Information);
+
+            if (!string.IsNullOrEmpty(exception))
+            {
+                _eventLog.WriteEntry(exception, EventLogEntryType.Error);
+            }
+
+            // Status still reaches the event log when no client is connected.
+            if (Pipe is null || !Pipe.IsConnected)
+            {
+                return;
+            }
+
+            var streamString = new StreamString(Pipe);
+            // Fields are joined with "||"; the client expects exactly three parts, so a status
+            // containing "||" is dropped there.
+            streamString.WriteString(status + "||" + code + "||" + exception);
+        }
+    }
+}
