@@ -1,0 +1,24 @@
+// Stand-in for the Windows pipe security of System.IO.Pipes, which Mono on Linux can't map to
+// its users. The rules are kept; nothing here enforces them.
+using System.Collections.Generic;
+using System.Security.AccessControl;
+
+namespace System.IO.Pipes
+{
+    public sealed class PipeAccessRule
+    {
+        public PipeAccessRule(string identity, PipeAccessRights rights, AccessControlType type)
+        {
+        }
+    }
+
+    public class PipeSecurity
+    {
+        private readonly List<PipeAccessRule> _rules = new List<PipeAccessRule>();
+
+        public void AddAccessRule(PipeAccessRule rule)
+        {
+            _rules.Add(rule);
+        }
+    }
+}
