@@ -39,14 +39,14 @@ namespace Tests
     internal static class Poll
     {
         /// <summary>
-        /// Fails the test unless the condition holds within the given time.
+        /// Fails the test unless the condition holds within 20 seconds.
         /// </summary>
-        public static void Until(Func<bool> condition, string what, int seconds = 20)
+        public static void Until(Func<bool> condition, string what)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(watch.Elapsed.TotalSeconds < seconds, "Timed out waiting for " + what);
+                Assert.True(watch.Elapsed.TotalSeconds < 20, "Timed out waiting for " + what);
                 Thread.Sleep(50);
             }
         }
