@@ -1,5 +1,4 @@
 // Stand-in for the Windows named pipe client of System.IO.Pipes (see PipeStream.cs).
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -29,7 +28,7 @@ namespace System.IO.Pipes
                 try
                 {
                     var port = int.Parse(File.ReadAllText(PortFile(_pipeName)));
-                    SetConnection(new TcpClient(IPAddress.Loopback.ToString(), port));
+                    SetConnection(new TcpClient("127.0.0.1", port));
                     return;
                 }
                 catch (Exception)

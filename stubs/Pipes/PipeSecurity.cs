@@ -1,6 +1,5 @@
 // Stand-in for the Windows pipe security of System.IO.Pipes, which Mono on Linux can't map to
-// its users. The rules are kept; nothing here enforces them.
-using System.Collections.Generic;
+// its users. The rules are accepted; nothing here enforces them.
 using System.Security.AccessControl;
 
 namespace System.IO.Pipes
@@ -14,11 +13,8 @@ namespace System.IO.Pipes
 
     public class PipeSecurity
     {
-        private readonly List<PipeAccessRule> _rules = new List<PipeAccessRule>();
-
         public void AddAccessRule(PipeAccessRule rule)
         {
-            _rules.Add(rule);
         }
     }
 }
