@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.ServiceProcess;
+using System.Threading.Tasks;
 using TransferController;
 using Xunit;
 
@@ -55,8 +56,13 @@ namespace Tests
             Directory.Delete(_folder, true);
         }
 
-        private static bool ServerIsRunning =>
-            ((FileTansferServer) typeof(Service.Service).GetField("_server", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).IsRunning;
+        private static FileTansferServer Server =>
+            (FileTansferServer) typeof(Service.Service).GetField("_server", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        private static bool ServerIsRunning => Server.IsRunning;
+
+        private static FileTransferRunner Runner =>
+            (FileTransferRunner) typeof(FileTansferServer).GetField("_transferRunner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Server);
 
         private void StopService()
         {
@@ -103,9 +109,14 @@ namespace Tests
         public void StopAndStartCommandsReachTheRunner()
         {
             StartServiceAndWaitForRunner();
+            var runner = Runner;
 
+            // A Start while the runner runs keeps that runner, so the Stop reaches it.
+            _client.CommandToSend = PipeComUtil.PipeCommand.Start;
+            Poll.Until(() => _client.CommandToSend == PipeComUtil.PipeCommand.NotSet, "the Start to be sent");
             _client.CommandToSend = PipeComUtil.PipeCommand.Stop;
             WaitForEvent(e => e.Message == "Stopped" && e.Code == FileTransferRunner.StatusCode.End, "Stopped");
+            Poll.Until(() => !runner.IsRunning, "the first runner to stop");
 
             var count = EventCount();
             _client.CommandToSend = PipeComUtil.PipeCommand.Start;
@@ -133,6 +144,20 @@ namespace Tests
             WaitForEvent(e => e.Message == "Connection to service lost", "the lost connection", count);
             WaitForEvent(e => e.Message == "Connected to service", "the reconnection", count);
             WaitForEvent(e => e.Code == FileTransferRunner.StatusCode.Start, "the new runner's start", count);
+        }
+
+        [Fact]
+        public void SessionChangeEndsAServerWaitingForAClientAndItsRunner()
+        {
+            StartServiceAndWaitForRunner();
+            var runner = Runner;
+            _client.ShouldRun = false;
+            Poll.Until(() => !_client.IsRunning, "the client to leave");
+
+            var change = Task.Run(() => _service.CallOnSessionChange());
+
+            Assert.True(change.Wait(TimeSpan.FromSeconds(20)), "Timed out waiting for the session change");
+            Poll.Until(() => !runner.IsRunning, "the old runner to stop");
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.IO.Pipes;
+using System.Runtime.CompilerServices;
 using System.Security.AccessControl;
 using System.Text;
 using System.Threading;
@@ -52,7 +54,20 @@ namespace TransferController
                     // built on every pass because it is closed at the end of the loop.
                     Pipe = new NamedPipeServerStream(PipeComUtil.PipeName, PipeDirection.InOut, 100, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 4028, 4028, pipeSecurity);
 
-                    Pipe.WaitForConnection();
+                    // Waits without blocking, so that a stop is seen while no client has connected.
+                    var connecting = Pipe.BeginWaitForConnection(null, null);
+                    while (ShouldRun && !connecting.IsCompleted)
+                    {
+                        Thread.Sleep(100);
+                    }
+
+                    if (!connecting.IsCompleted)
+                    {
+                        Pipe.Close();
+                        break;
+                    }
+
+                    Pipe.EndWaitForConnection(connecting);
 
                     // A freshly connected client is first told the most recent status so it does
                     // not wait for the next runner event.
@@ -73,13 +88,26 @@ namespace TransferController
                     }
                 }
 
-                catch
+                // An abort, as Mono gives background threads when the process ends, is no error.
+                catch (Exception exception) when (!(exception is ThreadAbortException))
                 {
-                    Pipe.Disconnect();
+                    // The pipe may be unbuilt, closed or never connected; only a connected one can
+                    // be disconnected.
+                    _eventLog.WriteEntry(exception.Message, EventLogEntryType.Error);
+                    if (Pipe != null && Pipe.IsConnected)
+                    {
+                        Pipe.Disconnect();
+                    }
                     Thread.Sleep(100);
                 }
 
-                Pipe.Close();
+                Pipe?.Close();
+            }
+
+            // The runner stops with its server; the next server builds its own.
+            if (_transferRunner != null)
+            {
+                _transferRunner.ShouldRun = false;
             }
         }
 
@@ -87,6 +115,7 @@ namespace TransferController
         private FileTransferRunner.StatusCode _lastCode;
         private string _lastException;
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void SendLastKnownStatus()
         {
             // Nothing has been reported yet, so there is nothing to replay.
@@ -115,9 +144,11 @@ namespace TransferController
 
             {
                 case PipeComUtil.PipeCommand.Start:
-                    // Builds a new runner each time; if a runner is already active its thread
-                    // keeps running beside the new one.
-                    ConstructTransferRunner();
+                    // A runner still meant to run is kept, so that a later Stop reaches it.
+                    if (_transferRunner == null || !_transferRunner.ShouldRun)
+                    {
+                        ConstructTransferRunner();
+                    }
                     break;
                 case PipeComUtil.PipeCommand.Stop:
                     if (_transferRunner != null)
@@ -132,14 +163,20 @@ namespace TransferController
 
         private void ReadCallback(IAsyncResult ar)
         {
-            Pipe.EndRead(ar);
-            // Trailing zeros are trimmed because the 4096-byte buffer is larger than most
-            // messages.
-            var txtResult = new UnicodeEncoding().GetString((byte[]) ar.AsyncState).Trim('\0');
-            ProcessMessage(txtResult);
-            // Re-arms the read so the next command is received; the chain ends when reading
-            // throws.
-            Read();
+            try
+            {
+                Pipe.EndRead(ar);
+                // Trailing zeros are trimmed because the 4096-byte buffer is larger than most
+                // messages.
+                var txtResult = new UnicodeEncoding().GetString((byte[]) ar.AsyncState).Trim('\0');
+                ProcessMessage(txtResult);
+                // Re-arms the read so the next command is received.
+                Read();
+            }
+            // The chain ends when reading fails or the pipe was replaced meanwhile.
+            catch (Exception)
+            {
+            }
         }
 
         private void Read()
@@ -189,6 +226,7 @@ namespace TransferController
             sendStatusViaPipe(status, code, exceptionMessage);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void sendStatusViaPipe(string status, FileTransferRunner.StatusCode code, string exception)
         {
             // Kept so SendLastKnownStatus can replay it to a client that connects later.
@@ -212,7 +250,14 @@ namespace TransferController
             var streamString = new StreamString(Pipe);
             // Fields are joined with "||"; the client expects exactly three parts, so a status
             // containing "||" is dropped there.
-            streamString.WriteString(status + "||" + code + "||" + exception);
+            try
+            {
+                streamString.WriteString(status + "||" + code + "||" + exception);
+            }
+            // The client left since the check above; the server loop then waits for the next one.
+            catch (IOException)
+            {
+            }
         }
     }
 }

@@ -7,6 +7,7 @@ namespace System.IO.Pipes
     public sealed class NamedPipeServerStream : PipeStream
     {
         private readonly string _pipeName;
+        private TcpListener _listener;
 
         public NamedPipeServerStream(string pipeName, PipeDirection direction, int maxNumberOfServerInstances,
             PipeTransmissionMode transmissionMode, PipeOptions options, int inBufferSize, int outBufferSize,
@@ -16,34 +17,45 @@ namespace System.IO.Pipes
         }
 
         /// <summary>
-        /// Listens on a free port, written to the pipe's port file, until one client connects.
+        /// Listens on a free port, written to the pipe's port file, for one client.
         /// </summary>
-        public void WaitForConnection()
+        public IAsyncResult BeginWaitForConnection(AsyncCallback callback, object state)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
+            _listener = new TcpListener(IPAddress.Loopback, 0);
+            _listener.Start();
+            File.WriteAllText(PortFile(_pipeName), ((IPEndPoint) _listener.LocalEndpoint).Port.ToString());
+            return _listener.BeginAcceptTcpClient(callback, state);
+        }
+
+        public void EndWaitForConnection(IAsyncResult asyncResult)
+        {
             try
             {
-                File.WriteAllText(PortFile(_pipeName), ((IPEndPoint) listener.LocalEndpoint).Port.ToString());
-                SetConnection(listener.AcceptTcpClient());
+                SetConnection(_listener.EndAcceptTcpClient(asyncResult));
             }
             finally
             {
-                listener.Stop();
+                _listener.Stop();
             }
         }
 
         /// <summary>
-        /// Drops the connection. As on Windows, a pipe that never connected throws; except while
-        /// the process ends, when Mono aborts a thread waiting here, which Windows never does.
+        /// Drops the connection. As on Windows, a pipe that never connected throws.
         /// </summary>
         public void Disconnect()
         {
-            if (!HasConnected && !Environment.HasShutdownStarted)
+            if (!HasConnected)
             {
                 throw new InvalidOperationException("Pipe hasn't been connected yet.");
             }
             Break();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // Closing a pipe that still waits for a client stops the wait.
+            _listener?.Stop();
+            base.Dispose(disposing);
         }
     }
 }
