@@ -62,6 +62,9 @@ namespace TransferController
                     }
                 }
 
+                // Released before the next pass builds a new pipe.
+                Pipe.Close();
+
                 // Pause before reconnecting after the service drops the connection.
                 Thread.Sleep(1000);
             }
@@ -83,17 +86,24 @@ namespace TransferController
 
         protected void Write()
         {
+            var command = CommandToSend;
             // NotSet means no command is pending.
-            if (CommandToSend == PipeComUtil.PipeCommand.NotSet)
+            if (command == PipeComUtil.PipeCommand.NotSet)
             {
                 return;
             }
 
             var streamString = new StreamString(Pipe);
-            streamString.WriteString(CommandToSend.ToString());
-            // Reset after sending so one command is sent once; a command set between the send and
-            // this reset is lost.
-            CommandToSend = PipeComUtil.PipeCommand.NotSet;
+            streamString.WriteString(command.ToString());
+            // Reset after sending so one command is sent once; a command set meanwhile is kept
+            // for the next pass.
+            lock (this)
+            {
+                if (_commandToSend == command)
+                {
+                    _commandToSend = PipeComUtil.PipeCommand.NotSet;
+                }
+            }
         }
 
         private void ReadCallback(IAsyncResult ar)

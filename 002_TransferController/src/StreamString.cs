@@ -24,8 +24,8 @@ namespace TransferController
             // ReadByte returns -1 at end of stream, which would make the length negative.
             len = _ioStream.ReadByte() * 256;
             len += _ioStream.ReadByte();
-            var inBuffer = new byte[len];
-            _ioStream.Read(inBuffer, 0, len);
+            // Reads until the whole body has come, or the stream ends.
+            var inBuffer = new BinaryReader(_ioStream).ReadBytes(len);
 
             return _streamEncoding.GetString(inBuffer);
         }
