@@ -49,11 +49,17 @@ namespace Tests
 
         public void Dispose()
         {
-            // The server ends its loop while its client is still connected.
-            StopService();
-            _client.ShouldRun = false;
-            _settingsFile.Dispose();
-            Directory.Delete(_folder, true);
+            try
+            {
+                // The server ends its loop while its client is still connected.
+                StopService();
+            }
+            finally
+            {
+                _client.ShouldRun = false;
+                _settingsFile.Dispose();
+                Directory.Delete(_folder, true);
+            }
         }
 
         private static FileTansferServer Server =>
