@@ -40,14 +40,10 @@ namespace System.IO.Pipes
         }
 
         /// <summary>
-        /// Drops the connection. As on Windows, a pipe that never connected throws.
+        /// Drops the connection.
         /// </summary>
         public void Disconnect()
         {
-            if (!HasConnected)
-            {
-                throw new InvalidOperationException("Pipe hasn't been connected yet.");
-            }
             Break();
         }
 
