@@ -17,7 +17,7 @@ namespace Service
         private const string NAME_OF_UI_APPLICATION = "TransferServiceUI";
 
         private System.Threading.Timer _timer = null;
-        private static FileTansferServer _server = null;
+        private static FileTransferServer _server = null;
 
         public Service()
         {
@@ -92,7 +92,7 @@ namespace Service
             }
 
             // A fresh server is created on every session change, replacing the previous one.
-            _server = new FileTansferServer(this.EventLog);
+            _server = new FileTransferServer(this.EventLog);
             _server.ShouldRun = true;
         }
 
@@ -141,7 +141,7 @@ namespace Service
 
                 this.EventLog.WriteEntry("Service will start");
 
-                _server = new FileTansferServer(this.EventLog);
+                _server = new FileTransferServer(this.EventLog);
                 _server.ShouldRun = true;
 
                 this.EventLog.WriteEntry("Service did start");

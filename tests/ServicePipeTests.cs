@@ -62,13 +62,13 @@ namespace Tests
             }
         }
 
-        private static FileTansferServer Server =>
-            (FileTansferServer) typeof(Service.Service).GetField("_server", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        private static FileTransferServer Server =>
+            (FileTransferServer) typeof(Service.Service).GetField("_server", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         private static bool ServerIsRunning => Server.IsRunning;
 
         private static FileTransferRunner Runner =>
-            (FileTransferRunner) typeof(FileTansferServer).GetField("_transferRunner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Server);
+            (FileTransferRunner) typeof(FileTransferServer).GetField("_transferRunner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Server);
 
         private void StopService()
         {

@@ -14,7 +14,7 @@ namespace TransferController
     /// application, relays runner status to it and turns received commands into starting or
     /// stopping the download runner.
     /// </summary>
-    public class FileTansferServer : FileTransferThread
+    public class FileTransferServer : FileTransferThread
     {
         private readonly EventLog _eventLog;
         private FileTransferRunner _transferRunner;
@@ -28,7 +28,7 @@ namespace TransferController
             set { lock(this) { _pipe = value; } }
         }
 
-        public FileTansferServer(EventLog eventLog)
+        public FileTransferServer(EventLog eventLog)
         {
             _eventLog = eventLog;
         }
