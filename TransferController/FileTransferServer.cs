@@ -203,7 +203,7 @@ namespace TransferController
             if (config != null)
             {
                 _transferRunner = new FileTransferRunner(config);
-                _transferRunner.OnStatusToReport += FileTransferConOnStatusToReport;
+                _transferRunner.OnStatusToReport += TransferRunnerOnStatusToReport;
                 _transferRunner.ShouldRun = true;
             }
         }
@@ -214,7 +214,7 @@ namespace TransferController
             return config;
         }
 
-        private void FileTransferConOnStatusToReport(string status, FileTransferRunner.StatusCode code, Exception exception = null)
+        private void TransferRunnerOnStatusToReport(string status, FileTransferRunner.StatusCode code, Exception exception = null)
         {
 
             string exceptionMessage = "";
