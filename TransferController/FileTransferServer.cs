@@ -210,8 +210,7 @@ namespace TransferController
 
         private static TransferConfigData LoadConfigData()
         {
-            var config = TransferConfigData.LoadConfig();
-            return config;
+            return TransferConfigData.LoadConfig();
         }
 
         private void TransferRunnerOnStatusToReport(string status, FileTransferRunner.StatusCode code, Exception exception = null)

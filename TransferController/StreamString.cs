@@ -19,10 +19,8 @@ namespace TransferController
 
         public string ReadString()
         {
-            var len = 0;
-
             // ReadByte returns -1 at end of stream, which would make the length negative.
-            len = _ioStream.ReadByte() * 256;
+            var len = _ioStream.ReadByte() * 256;
             len += _ioStream.ReadByte();
             // Reads until the whole body has come, or the stream ends.
             var inBuffer = new BinaryReader(_ioStream).ReadBytes(len);
