@@ -26,15 +26,13 @@ namespace System.IO.Pipes
             return Path.Combine(Path.GetTempPath(), pipeName);
         }
 
-        protected bool HasConnected => _client != null;
-
         protected void SetConnection(TcpClient client)
         {
             _client = client;
             _stream = client.GetStream();
         }
 
-        public bool IsConnected => HasConnected && !_broken;
+        public bool IsConnected => _client != null && !_broken;
 
         public bool IsMessageComplete
         {
